@@ -1,0 +1,8 @@
+using DXP;
+
+namespace CSharpPlugin;
+
+public interface IPluginFactory
+{
+    object InvokePluginFactory(IClient client);
+}
