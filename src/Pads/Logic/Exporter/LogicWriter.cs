@@ -1158,14 +1158,14 @@ namespace Pads.Logic.Exporter
 
                 int parent = -1;
                 string parentName = "$$$NONE";
-                string sheetName = Path.GetFileNameWithoutExtension(sheet.SchDoc.GetState_DocumentName()).PadsName().ToUpper();
+                string sheetName = Path.GetFileNameWithoutExtension(sheet.SchDoc.GetState_DocumentName()).ToPadsName().ToUpper();
                 if (count > 1)
                 {
                     currentSheetIndex = sheet.Index;
                     if (sheet.Owner != null)
                     {
                         parent = sheet.Owner.Index;
-                        parentName = Path.GetFileNameWithoutExtension(sheet.Owner.SchDoc.GetState_DocumentName()).PadsName().ToUpper();
+                        parentName = Path.GetFileNameWithoutExtension(sheet.Owner.SchDoc.GetState_DocumentName()).ToPadsName().ToUpper();
                     }
                 }
                 else

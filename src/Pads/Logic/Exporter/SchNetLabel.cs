@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DXP;
 using SCH;
 using static Pads.Logic.Exporter.Utils;
