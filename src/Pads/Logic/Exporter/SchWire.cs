@@ -97,7 +97,7 @@ namespace Pads.Logic.Exporter
                 endSymId = EndB.Name;
             }
 
-            sb.AppendLine(string.Format("{0,-12} {1,-12} {2,-2}{3,-1}", startSymId, endSymId, Vertices.Count, 0));
+            sb.AppendLine(string.Format("{0,-12} {1,-12} {2,-2} {3,-1}", startSymId, endSymId, Vertices.Count, 0));
 
             foreach (Point p in Vertices)
             {
