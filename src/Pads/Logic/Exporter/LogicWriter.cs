@@ -835,6 +835,19 @@ namespace Pads.Logic.Exporter
 
             foreach (var wire in wireList)
             {
+                foreach (var net in netList)
+                {
+                    if (((ConnectObject)wire).ConnectedTo(net.Location))
+                    {
+                        wire.ConnectedNetName = net.Name;
+                        net.AddClosestPin(wire);
+                        break;
+                    }
+                }
+            }
+
+            foreach (var wire in wireList)
+            {
                 if (!string.IsNullOrEmpty(wire.ConnectedNetName))
                 {
                     SchTieDot tieDot = null;
@@ -924,19 +937,6 @@ namespace Pads.Logic.Exporter
 
             foreach (var wire in wireList)
             {
-                foreach (var net in netList)
-                {
-                    if (((ConnectObject)wire).ConnectedTo(net.Location))
-                    {
-                        wire.ConnectedNetName = net.Name;
-                        net.AddClosestPin(wire);
-                        break;
-                    }
-                }
-            }
-
-            foreach (var wire in wireList)
-            {
                 if (wire.EndA != null && !string.IsNullOrEmpty(wire.EndA.ConnectedNetName))
                 {
                     wire.ConnectedNetName = wire.EndA.ConnectedNetName;
@@ -965,10 +965,14 @@ namespace Pads.Logic.Exporter
                 foreach (var con in connList)
                 {
                     net.AddClosestPin(con);
-                    if (con is SchPin && !((SchPin)con).IsConnected)
-                    {
-                        Utils.LogFile.Add("Warning! " + ((SchPin)con).Name + " not connected!");
-                    }
+                }
+            }
+
+            foreach (var con in connList)
+            {
+                if (con is SchPin && !((SchPin)con).IsConnected)
+                {
+                    Utils.LogFile.Add("Warning! " + ((SchPin)con).Name + " not connected!");
                 }
             }
 
