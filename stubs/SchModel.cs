@@ -81,6 +81,10 @@ namespace SCH
         }
     }
 
+    /// <summary>
+    /// Walks an object's children in the order they were added, every level unless told the first only,
+    /// keeping the kinds of the filter (all kinds without one); null after the last.
+    /// </summary>
     public class SchIterator : ISch_Iterator
     {
         private readonly GraphicalObject owner;
