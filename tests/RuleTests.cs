@@ -46,6 +46,23 @@ namespace Pads.Logic.Exporter.Tests
         }
 
         [Fact]
+        public void ALabelledWireFromAJunctionNamesTheSheetEntryItReaches()
+        {
+            var symbol = new SheetSymbol("Clock", "Clock.SchDoc", Mil(2000, 1200), 8000000, 6000000);
+            symbol.Add(new SheetEntry("CLK_IN", TLeftRightSide.eLeftRightSideOnLeft, Mil(2000, 1000)));
+            var r2 = Resistor("R2", 1800, 400);
+            r2.RotateBy90(r2.GetState_Location(), TRotationBy90.eRotate90);
+            string file = Export(symbol, Resistor("R1", 1000, 1000), r2,
+                new Wire(Mil(1600, 1000), Mil(2000, 1000)), new Junction(Mil(1800, 1000)),
+                new NetLabel("XTAL", Mil(1900, 1000)));
+
+            var segments = Segments(file, "XTAL").Select(s => s.Split(' ')).ToArray();
+
+            Assert.Equal(["Clock.1", "R1.2", "R2.2"], segments.SelectMany(s => s).Where(e => !e.StartsWith("@@@D")).OrderBy(e => e));
+            Assert.Single(Regex.Matches(file, @"\*SIGNAL\*"));
+        }
+
+        [Fact]
         public void PowerNamesCrossTieDotsAndUnlabelledNetsAreNamedApart()
         {
             string file = Export(Resistor("R1", 1000, 1000), Resistor("R2", 1000, 600), Resistor("R3", 2000, 1000),

@@ -485,7 +485,6 @@ namespace Pads.Logic.Exporter
                                 for (int p = 0; p < decal2.Pins.Count; p++)
                                 {
                                     var pin = decal2.Pins[p];
-                                    AddPinToWires(pin);
                                     connList.Add(pin);
                                     stringBuilder.AppendLine(string.Format("{0} {1} {2} {3} {4}", p, 0, 0, 0, 0));
                                 }
