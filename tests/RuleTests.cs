@@ -56,9 +56,8 @@ namespace Pads.Logic.Exporter.Tests
                 new Wire(Mil(1600, 1000), Mil(2000, 1000)), new Junction(Mil(1800, 1000)),
                 new NetLabel("XTAL", Mil(1900, 1000)));
 
-            var segments = Segments(file, "XTAL").Select(s => s.Split(' ')).ToArray();
-
-            Assert.Equal(["Clock.1", "R1.2", "R2.2"], segments.SelectMany(s => s).Where(e => !e.StartsWith("@@@D")).OrderBy(e => e));
+            Assert.Equal(["Clock.1", "R1.2", "R2.2"],
+                Segments(file, "XTAL").SelectMany(s => s.Split(' ')).Where(e => !e.StartsWith("@@@D")).OrderBy(e => e));
             Assert.Single(Regex.Matches(file, @"\*SIGNAL\*"));
         }
 
