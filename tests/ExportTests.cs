@@ -70,6 +70,7 @@ namespace Pads.Logic.Exporter.Tests
             Assert.Contains("*SHT* 2 SUB 1 TOP", sub);
             Assert.Matches(@"\nSUB +\$\$SUB +3000 +2000 ", top);
             Assert.Matches(@"\n\$\$SUB +UND 1 0 16 0", top);
+            Assert.Matches(@"\n\$\$Sub +3000 +2000 .*\r?\n""Default Font""\r?\n""Default Font""\r?\n", top);
             foreach (string sheet in new[] { top, sub })
             {
                 Assert.Matches(@"\nRES +1000 +1000 +100 10 100 10 2 1 0 2 3 0\r?\n", sheet);
@@ -137,7 +138,7 @@ namespace Pads.Logic.Exporter.Tests
             shown = Answering(false, false, () => exported = new Commands().DoExportProject(null, "FileName=" + host.FileName));
             Assert.False(exported);
             Assert.Equal("", shown);
-            Assert.Equal("", host.Written());
+            Assert.False(File.Exists(host.FileName));
 
             host.WorkSpace.FocusedProject = null;
             shown = host.Export();

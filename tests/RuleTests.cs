@@ -96,10 +96,14 @@ namespace Pads.Logic.Exporter.Tests
                 new Port("VREF", Mil(300, 1000), 4000000, TPortArrowStyle.eRight, TPortIO.ePortInput),
                 new Wire(Mil(700, 1000), Mil(800, 1000)),
                 new Port("OUT", Mil(1800, 1000), 3000000, TPortArrowStyle.eRight, TPortIO.ePortOutput),
-                new Wire(Mil(1600, 1000), Mil(1800, 1000)));
+                new Wire(Mil(1600, 1000), Mil(1800, 1000)),
+                new Port("LOOP", Mil(1500, 600), 4000000, TPortArrowStyle.eRight, TPortIO.ePortInput),
+                new Port("LOOP", Mil(1000, 800), 4000000, TPortArrowStyle.eRight, TPortIO.ePortInput),
+                new Wire(Mil(1000, 800), Mil(900, 800), Mil(900, 600), Mil(1500, 600)));
 
             Assert.Matches(@"\n@@@O0 +VREF \$OSR_SYMS 300 +1000 +0 0 0\r?\n", file);
             Assert.Matches(@"\n@@@O1 +OUT \$OSR_SYMS 1800 +1000 +0 2 1\r?\n", file);
+            Assert.Matches(@"\n@@@O2 +LOOP \$OSR_SYMS 1500 +600 +0 1 0\r?\n@@@O3 +LOOP \$OSR_SYMS 1000 +800 +0 1 0\r?\n", file);
             Assert.Matches(@"\*SIGNAL\* VREF 0 0\r?\nR1\.1 +@@@O0 ", file);
             Assert.Matches(@"\*SIGNAL\* OUT 0 0\r?\nR1\.2 +@@@O1 ", file);
             Assert.Matches(@"\nVREF @@@O0 ", file);

@@ -101,8 +101,8 @@ namespace Pads.Logic.Exporter
                                         }
                                     }
                                 }
-                                DXP.Utils.PercentFinish();
                             }
+                            DXP.Utils.PercentFinish();
 
                             var pages = sheets.Count;
 
@@ -116,7 +116,7 @@ namespace Pads.Logic.Exporter
                                     pages = 1;
                                     DXP.IDXPDocument focusedDoc = DXP.GlobalVars.DXPWorkSpace.DM_FocusedDocument();
                                     ISch_Document selectedSheet = null;
-                                    if (focusedDoc.DM_DocumentKind().Equals("SCH"))
+                                    if (focusedDoc != null && focusedDoc.DM_DocumentKind().Equals("SCH"))
                                     {
                                         selectedSheet = SchServer.GetSchDocumentByPath(focusedDoc.DM_FullPath()); 
                                     }
@@ -138,6 +138,7 @@ namespace Pads.Logic.Exporter
                                     else
                                     {
                                         DXP.Utils.ShowError("No selected schematic sheet for export!", "");
+                                        result = DialogResult.Cancel;
                                         return false;
                                     }
                                 }
@@ -173,6 +174,11 @@ namespace Pads.Logic.Exporter
                                     project.DM_AddGeneratedDocument(newLogFile);
                                     Utils.LogFile.Clear();
                                 }
+                            }
+                            else
+                            {
+                                sw.Close();
+                                File.Delete(fileName);
                             }
                         }//finally
                     }//using

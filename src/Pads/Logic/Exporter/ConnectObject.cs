@@ -382,7 +382,7 @@ namespace Pads.Logic.Exporter
             if (Wire != null)
             {
                 var p = new DXP.Point();
-                if (ConnectedTo(Wire.Vertices[1]))
+                if (ConnectedTo(Wire.Vertices[0]))
                 {
                     p.X = (Wire.Vertices[0].X + Wire.Vertices[1].X) / 2;
                     p.Y = (Wire.Vertices[0].Y + Wire.Vertices[1].Y) / 2;

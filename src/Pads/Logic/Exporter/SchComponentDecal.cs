@@ -61,7 +61,7 @@ namespace Pads.Logic.Exporter
             }
             else
             {
-                font = "Default Font";
+                font = "\"Default Font\"";
             }
 
             //
