@@ -80,7 +80,7 @@ static class Program
             new Wire(Mil(2800, 2800), Mil(3000, 2800)),
             new Wire(Mil(4000, 2900), Mil(4400, 2900)),
             new NetLabel("FILTERED", Mil(4200, 2900)),
-            new Port("VREF", Mil(2400, 1400), 4000000, TPortArrowStyle.eRight, TPortIO.ePortInput),
+            new Port("VREF", Mil(2400, 1400), 4000000, TPortArrowStyle.ePortRight, TPortIO.ePortInput),
             new Wire(Mil(2800, 1400), Mil(3000, 1400)),
             new Wire(Mil(4000, 1500), Mil(4100, 1500), Mil(4100, 1800), Mil(2900, 1800), Mil(2900, 1600), Mil(3000, 1600)),
             new Bus(Mil(200, 800), Mil(1600, 800)),
@@ -95,11 +95,11 @@ static class Program
             new Polyline(Mil(200, 200), Mil(4800, 200)));
 
         // Sub-sheet: R10 between the ports IN and OUT.
-        sub.Add(new Port("IN", Mil(500, 1000), 4000000, TPortArrowStyle.eRight, TPortIO.ePortInput),
+        sub.Add(new Port("IN", Mil(500, 1000), 4000000, TPortArrowStyle.ePortRight, TPortIO.ePortInput),
             new Wire(Mil(900, 1000), Mil(1300, 1000)),
             Resistor("R10", 1500, 1000),
             new Wire(Mil(2100, 1000), Mil(2500, 1000)),
-            new Port("OUT", Mil(2500, 1000), 3000000, TPortArrowStyle.eRight, TPortIO.ePortOutput));
+            new Port("OUT", Mil(2500, 1000), 3000000, TPortArrowStyle.ePortRight, TPortIO.ePortOutput));
 
         var project = new Project();
         project.Documents.AddRange([new ProjectDocument("SCH", top.GetState_DocumentName()), new ProjectDocument("SCH", sub.GetState_DocumentName())]);

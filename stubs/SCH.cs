@@ -22,12 +22,9 @@ namespace SCH
 
     public enum TLeftRightSide { eLeftRightSideOnLeft, eLeftRightSideOnRight, eLeftRightSideOnTop, eLeftRightSideOnBottom }
 
-    /// <summary>The callers spell the styles two ways; both names have the same values.</summary>
     public enum TPortArrowStyle
     {
-        eNoneHorizontal, eLeft, eRight, eLeftRight, eNoneVertical, eTop, eBottom, eTopBottom,
-        ePortNone_Horizontal = eNoneHorizontal, ePortLeft = eLeft, ePortRight = eRight, ePortLeftRight = eLeftRight,
-        ePortNone_Vertical = eNoneVertical, ePortTop = eTop, ePortBottom = eBottom, ePortTopBottom = eTopBottom,
+        ePortNone_Horizontal, ePortLeft, ePortRight, ePortLeftRight, ePortNone_Vertical, ePortTop, ePortBottom, ePortTopBottom,
     }
 
     public enum TPortIO { ePortUnspecified, ePortOutput, ePortInput, ePortBidirectional }

@@ -93,12 +93,12 @@ namespace Pads.Logic.Exporter.Tests
         public void PortsNameTheirNetsAndCarryOffPageReferences()
         {
             string file = Export(Resistor("R1", 1000, 1000),
-                new Port("VREF", Mil(300, 1000), 4000000, TPortArrowStyle.eRight, TPortIO.ePortInput),
+                new Port("VREF", Mil(300, 1000), 4000000, TPortArrowStyle.ePortRight, TPortIO.ePortInput),
                 new Wire(Mil(700, 1000), Mil(800, 1000)),
-                new Port("OUT", Mil(1800, 1000), 3000000, TPortArrowStyle.eRight, TPortIO.ePortOutput),
+                new Port("OUT", Mil(1800, 1000), 3000000, TPortArrowStyle.ePortRight, TPortIO.ePortOutput),
                 new Wire(Mil(1600, 1000), Mil(1800, 1000)),
-                new Port("LOOP", Mil(1500, 600), 4000000, TPortArrowStyle.eRight, TPortIO.ePortInput),
-                new Port("LOOP", Mil(1000, 800), 4000000, TPortArrowStyle.eRight, TPortIO.ePortInput),
+                new Port("LOOP", Mil(1500, 600), 4000000, TPortArrowStyle.ePortRight, TPortIO.ePortInput),
+                new Port("LOOP", Mil(1000, 800), 4000000, TPortArrowStyle.ePortRight, TPortIO.ePortInput),
                 new Wire(Mil(1000, 800), Mil(900, 800), Mil(900, 600), Mil(1500, 600)));
 
             Assert.Matches(@"\n@@@O0 +VREF \$OSR_SYMS 300 +1000 +0 0 0\r?\n", file);

@@ -353,22 +353,22 @@ namespace Pads.Logic.Exporter
             var rotation = 0;
             switch (Style)
             {
-                case TPortArrowStyle.eNoneHorizontal:
-                case TPortArrowStyle.eLeft:
+                case TPortArrowStyle.ePortNone_Horizontal:
+                case TPortArrowStyle.ePortLeft:
                     rotation = 0;
                     break;
-                case TPortArrowStyle.eRight:
-                case TPortArrowStyle.eLeftRight:
+                case TPortArrowStyle.ePortRight:
+                case TPortArrowStyle.ePortLeftRight:
                     rotation = 0;
                     break;
-                case TPortArrowStyle.eNoneVertical:
+                case TPortArrowStyle.ePortNone_Vertical:
                     rotation = 90;
                     break;
-                case TPortArrowStyle.eTop:
+                case TPortArrowStyle.ePortTop:
                     rotation = 90;
                     break;
-                case TPortArrowStyle.eBottom:
-                case TPortArrowStyle.eTopBottom:
+                case TPortArrowStyle.ePortBottom:
+                case TPortArrowStyle.ePortTopBottom:
                     rotation = 90;
                     break;
             }
@@ -488,10 +488,10 @@ namespace Pads.Logic.Exporter
             var port = new DXP.Point(Location);
             switch (Style)
             {
-                case TPortArrowStyle.eNoneHorizontal:
-                case TPortArrowStyle.eLeft:
-                case TPortArrowStyle.eRight:
-                case TPortArrowStyle.eLeftRight:
+                case TPortArrowStyle.ePortNone_Horizontal:
+                case TPortArrowStyle.ePortLeft:
+                case TPortArrowStyle.ePortRight:
+                case TPortArrowStyle.ePortLeftRight:
                     if (port.Y == pt.Y)
                         if (pt.X < port.X)
                         {
@@ -506,10 +506,10 @@ namespace Pads.Logic.Exporter
                         else
                             res = (pt.X == port.X);
                     break;
-                case TPortArrowStyle.eNoneVertical:
-                case TPortArrowStyle.eTop:
-                case TPortArrowStyle.eBottom:
-                case TPortArrowStyle.eTopBottom:
+                case TPortArrowStyle.ePortNone_Vertical:
+                case TPortArrowStyle.ePortTop:
+                case TPortArrowStyle.ePortBottom:
+                case TPortArrowStyle.ePortTopBottom:
                     if (port.X == pt.X)
                         if (pt.Y < port.Y)
                         {
