@@ -6,14 +6,8 @@ using EDP;
 
 namespace DXP
 {
-    public interface IPoint
-    {
-        int X { get; }
-        int Y { get; }
-    }
-
     /// <summary>A point in Altium coordinates (10 000 units a mil).</summary>
-    public class Point : IPoint
+    public class Point
     {
         public int X { get; set; }
         public int Y { get; set; }
@@ -28,7 +22,7 @@ namespace DXP
             Y = y;
         }
 
-        public Point(IPoint point)
+        public Point(Point point)
             : this(point.X, point.Y)
         {
         }

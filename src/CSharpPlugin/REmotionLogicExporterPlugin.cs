@@ -15,8 +15,7 @@ namespace CSharpPlugin
     {
         public object InvokePluginFactory(DXP.IClient argClient)
         {
-            object logic = new CPadsLogicExporterServerModule(argClient, "Pads.Logic.Exporter");
-            return logic;
+            return new CPadsLogicExporterServerModule(argClient, "Pads.Logic.Exporter");
         }
     }
 

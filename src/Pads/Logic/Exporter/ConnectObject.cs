@@ -60,7 +60,7 @@ namespace Pads.Logic.Exporter
             FontId = pin.GetState_Designator_CustomFontID();
             DecalName = ElectricalType.PinElectricalToDecal();
 
-            Location0 = new DXP.Point((DXP.IPoint)pin.GetState_Location());
+            Location0 = new DXP.Point(pin.GetState_Location());
             Location = new DXP.Point(Location0);
 
             Orientation = pin.GetState_Orientation();
@@ -101,7 +101,7 @@ namespace Pads.Logic.Exporter
             Caption = s.GetState_Name().ToPadsName();
             ElectricalType = TPinElectrical.eElectricPassive;
             FontId = 1;
-            Location0 = new DXP.Point((DXP.IPoint)s.GetState_Location());
+            Location0 = new DXP.Point(s.GetState_Location());
             Location = new DXP.Point(Location0);
             IsConnected = false;
             Length = 3200000;
@@ -140,7 +140,7 @@ namespace Pads.Logic.Exporter
 
             sb.AppendLine(string.Format("T{0,-5} {1,-5} {2} {3} {4} {5} {6} {7} {8} {9} {10} {11} {12}",
                                     pt.X.CoordToMil(), pt.Y.CoordToMil(),
-                                    Rotation, Mirror, 60, 10, anchor, (flags), 140, 10, anchor, flags, DecalName));
+                                    Rotation, Mirror, 60, 10, anchor, flags, 140, 10, anchor, flags, DecalName));
             sb.AppendLine(string.Format("P{0} {1} {2} {3} {4} {5} {6} {7} {8}",
                                      0, 0, 0, 0, 0, 0, 0, 0, 192));
         }
@@ -214,7 +214,7 @@ namespace Pads.Logic.Exporter
             Vertices = new List<DXP.Point>();
             for (var i = 1; i <= bus.GetState_VerticesCount(); i++)
             {
-                Vertices.Add(new DXP.Point((DXP.IPoint)bus.GetState_Vertex((int)i)));
+                Vertices.Add(new DXP.Point(bus.GetState_Vertex(i)));
             }
             //Обход ломанной линии шины для корректного отображения на PADS только Г-образных сегментов
             for (int i = 1; i < Vertices.Count - 2; i++)
@@ -288,7 +288,7 @@ namespace Pads.Logic.Exporter
             for (var j = 1; j < Vertices.Count; j++)
             {
                 var p2 = Vertices[j];
-                var line = Pads.Logic.Exporter.Utils.PointOnLine(pt.X, pt.Y, p1.X, p1.Y, p2.X, p2.Y);
+                var line = Utils.PointOnLine(pt.X, pt.Y, p1.X, p1.Y, p2.X, p2.Y);
                 if (line)
                 {
                     res = true;
@@ -333,7 +333,7 @@ namespace Pads.Logic.Exporter
         public SchPort(Int32 index, ISch_Port port)
         {
             Name = "@@@O" + index.ToString("D");
-            ConnectedNetName = ((ISch_BasicContainer)port).GetState_Text().ToPadsName();
+            ConnectedNetName = port.GetState_Text().ToPadsName();
             Location = port.GetState_Location();
             Width = port.GetState_Width();
             Style = port.GetState_Style();
@@ -545,7 +545,7 @@ namespace Pads.Logic.Exporter
         {
             Port = port;
             Name = "@@@O" + index.ToString("D");
-            ConnectedNetName = ((ISch_BasicContainer)Port).GetState_Text().ToPadsName();
+            ConnectedNetName = Port.GetState_Text().ToPadsName();
             Location = port.GetState_Location();
 
             Height = 0;
@@ -610,10 +610,8 @@ namespace Pads.Logic.Exporter
         public override void Write(StringBuilder sb, Int32 dx, Int32 dy)
         {
             base.Write(sb, dx, dy);
-            Int32 rotation = Rotation;
-            Int32 mirror = Mirror;
             sb.AppendLine(string.Format("{0,-9} {1} {2} {3,-6} {4,-6} {5} {6} {7}",
-                                Name, ConnectedNetName, typeName, Location.X.CoordToMil(), Location.Y.CoordToMil(), rotation, mirror, altDecal));
+                                Name, ConnectedNetName, typeName, Location.X.CoordToMil(), Location.Y.CoordToMil(), Rotation, Mirror, altDecal));
         }
 
         public override bool ConnectedTo(DXP.Point pt)

@@ -190,13 +190,13 @@ namespace Pads.Logic.Exporter
             stringBuilder.AppendLine("");
             stringBuilder.AppendLine("*TEXT*");
             stringBuilder.AppendLine("");
-            ISch_Iterator label = schDoc.SchIterator_Create();
+            ISch_Iterator iterator = schDoc.SchIterator_Create();
             try
             {
                 var set = new TObjectSet(ISch_ObjectId.Label);
-                label.AddFilter_ObjectSet(set);
+                iterator.AddFilter_ObjectSet(set);
 
-                for (ISch_Object obj = (ISch_Label)label.FirstSchObject(); obj != null; obj = label.NextSchObject())
+                for (ISch_Object obj = iterator.FirstSchObject(); obj != null; obj = iterator.NextSchObject())
                 {
                     var schText = new SchText((ISch_Label)obj, fontManager);
                     if (schText.Caption != null)
@@ -208,7 +208,7 @@ namespace Pads.Logic.Exporter
             }
             finally
             {
-                schDoc.SchIterator_Destroy(ref label);
+                schDoc.SchIterator_Destroy(ref iterator);
             }
         }
 
@@ -282,7 +282,7 @@ namespace Pads.Logic.Exporter
 
                                 int componentMirror = 0;
                                 int componentOrientation = 0;
-                                string regDes = ((ISch_BasicContainer)comp.GetState_SchDesignator()).GetState_Text().ToPadsName();
+                                string regDes = comp.GetState_SchDesignator().GetState_Text().ToPadsName();
                                 string partType = ((SchComponentPartType)item.Item4).Name;
                                 bool isMirrored = comp.GetState_IsMirrored();
                                 TRotationBy90 orientation = comp.GetState_Orientation();
@@ -307,7 +307,7 @@ namespace Pads.Logic.Exporter
                                     schDoc.GraphicallyInvalidate();
 
                                     paramLoc = comp.GetState_Location();
-                                    regDesParam = new SchParam((ISch_Parameter)comp.GetState_SchDesignator()) { Name = "REF-DES" };
+                                    regDesParam = new SchParam(comp.GetState_SchDesignator()) { Name = "REF-DES" };
                                     partTypeParam = new SchParam(comp.GetState_SchComment()) { Name = "PART-TYPE" };
                                     ISch_Iterator iterator = comp.SchIterator_Create();
                                     try
@@ -355,9 +355,9 @@ namespace Pads.Logic.Exporter
                                     componentMirror, componentOrientation, 97, 10, 97, 10, 
                                     paramsCount, paramList.Count, ((SchComponentDecal)item.Item3).Gates[comp.GetState_CurrentPartID() - 1].Pins.Count, 
                                     0, 0, 10));
-                                var strTxt = new SchFontInfo(fontManager, ((ISch_Label)comp.GetState_SchDesignator()).GetState_FontId()).GetText();
+                                var strTxt = new SchFontInfo(fontManager, comp.GetState_SchDesignator().GetState_FontId()).GetText();
                                 stringBuilder.AppendLine("\"" + strTxt + "\"");
-                                strTxt = new SchFontInfo(fontManager, ((ISch_Label)comp.GetState_SchComment()).GetState_FontId()).GetText();
+                                strTxt = new SchFontInfo(fontManager, comp.GetState_SchComment().GetState_FontId()).GetText();
                                 stringBuilder.AppendLine("\"" + strTxt + "\"");
                                 WriteParam(regDesParam.Name, paramLoc, regDesParam);
                                 WriteParam(partTypeParam.Name, paramLoc, partTypeParam);
@@ -375,7 +375,6 @@ namespace Pads.Logic.Exporter
                                     stringBuilder.AppendLine(string.Format("\"{0}\" {1}", param.Name, param.Value));
                                 }
 
-                                comp = (ISch_Component)element;
                                 var decal = (SchComponentDecal)item.Item3;
                                 for (int g = 0; g < decal.Gates.Count; g++)
                                 {
@@ -436,7 +435,7 @@ namespace Pads.Logic.Exporter
                                 int paramC = 2;
                                 List<SchParam> paramL = [];
                                 refDesP = new SchParam("REF-DES", symb.GetState_DesignItemId().ToPadsName(), p1, 1, symb.BoundingRectangle());         
-                                partTypeP = new SchParam("PART-TYPE", ((ISch_BasicContainer)symb).GetState_Text().ToPadsName(), p1, 1, symb.BoundingRectangle());
+                                partTypeP = new SchParam("PART-TYPE", symb.GetState_Text().ToPadsName(), p1, 1, symb.BoundingRectangle());
                                 ISch_Iterator symbIterator = symb.SchIterator_Create();
                                 try
                                 {
@@ -540,7 +539,7 @@ namespace Pads.Logic.Exporter
             {
                 TObjectSet set = new (ISch_ObjectId.NetLabel);
                 iter.AddFilter_ObjectSet(set);
-                for (ISch_Object obj = (ISch_NetLabel)iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
+                for (ISch_Object obj = iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
                 {
                     var netlabel = (ISch_NetLabel)obj;
                     netList.Add(new SchNetLabel(netlabel));
@@ -556,7 +555,7 @@ namespace Pads.Logic.Exporter
             {
                 TObjectSet set = new (ISch_ObjectId.Bus);
                 iter.AddFilter_ObjectSet(set);
-                for (ISch_Object obj = (ISch_Bus)iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
+                for (ISch_Object obj = iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
                 {
                     var busObj = (ISch_Bus)obj;
                     var Bus = new SchBus(busId, busObj);
@@ -585,7 +584,7 @@ namespace Pads.Logic.Exporter
             {
                 TObjectSet set = new(ISch_ObjectId.Junction);
                 iter.AddFilter_ObjectSet(set);
-                for (ISch_Object obj = (ISch_Junction)iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
+                for (ISch_Object obj = iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
                 {
                     var junction = (ISch_Junction)obj;
                     var tieDot = new SchTieDot(junctionId, junction);
@@ -616,7 +615,7 @@ namespace Pads.Logic.Exporter
             {
                 TObjectSet set = new(ISch_ObjectId.Wire);
                 iter.AddFilter_ObjectSet(set);
-                for (ISch_Object obj = (ISch_Wire)iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
+                for (ISch_Object obj = iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
                 {
                     var wireObj = (ISch_Wire)obj;
                     var wire = new SchWire(wireObj);
@@ -643,7 +642,7 @@ namespace Pads.Logic.Exporter
             {
                 TObjectSet set = new(ISch_ObjectId.BusEntry);
                 iter.AddFilter_ObjectSet(set);
-                for (ISch_Object obj = (ISch_BusEntry)iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
+                for (ISch_Object obj = iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
                 {
                     var busEntry = (ISch_BusEntry)obj;
                     var wire = new SchWire(busEntry.GetState_Location(), busEntry.GetState_Corner());
@@ -836,7 +835,7 @@ namespace Pads.Logic.Exporter
             {
                 foreach (var net in netList)
                 {
-                    if (((ConnectObject)wire).ConnectedTo(net.Location))
+                    if (wire.ConnectedTo(net.Location))
                     {
                         wire.ConnectedNetName = net.Name;
                         net.AddClosestPin(wire);

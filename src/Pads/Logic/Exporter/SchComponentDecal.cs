@@ -233,10 +233,10 @@ namespace Pads.Logic.Exporter
                         GetState_Location(SchComp),
                         (TRotationBy90)(4 - (int)rotationState));
                 }
-                ((ISch_GraphicalObject)SchComp).SetState_xSizeySize();
-                ((ISch_GraphicalObject)schDoc).SetState_xSizeySize();
+                SchComp.SetState_xSizeySize();
+                schDoc.SetState_xSizeySize();
                 schDoc.UpdateDisplayForCurrentSheet();
-                ((ISch_GraphicalObject)schDoc).GraphicallyInvalidate();
+                schDoc.GraphicallyInvalidate();
 
                 for (int i = 1; i <= SchComp.GetState_PartCountNoPart0(); i++)
                 {
@@ -270,10 +270,10 @@ namespace Pads.Logic.Exporter
                 {
                     SchComp.Mirror(GetState_Location(SchComp));
                 }
-                ((ISch_GraphicalObject)SchComp).SetState_xSizeySize();
-                ((ISch_GraphicalObject)schDoc).SetState_xSizeySize();
+                SchComp.SetState_xSizeySize();
+                schDoc.SetState_xSizeySize();
                 schDoc.UpdateDisplayForCurrentSheet();
-                ((ISch_GraphicalObject)schDoc).GraphicallyInvalidate();
+                schDoc.GraphicallyInvalidate();
             }
         }
     }
@@ -338,8 +338,7 @@ namespace Pads.Logic.Exporter
                         SchParam(
                             "REF_DES",
                             Utils.ToPadsName(
-                                System
-                                    .IO.Path.GetFileNameWithoutExtension(
+                                System.IO.Path.GetFileNameWithoutExtension(
                                         GetState_SchSheetFileName(schSheetSymb)
                                             .GetState_DisplayString())),
                             new Point(BoundingRectangle(schSheetSymb).Location2),
