@@ -11,10 +11,10 @@ namespace Pads.Logic.Exporter
 {
     class SchWire : SchWiredObject
     {
-        public static int WireCnt { get; set; } = new();
+        public static int WireCnt { get; set; }
 
         /// <summary>
-        /// A unique ID of the wite in a target design.
+        /// A unique ID of the wire in a target design.
         /// </summary>
         public readonly int WireID;
 
