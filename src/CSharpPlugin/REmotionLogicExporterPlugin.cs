@@ -80,10 +80,10 @@ namespace CSharpPlugin
         private void FinishMessage(String argParameters)
         {
             //if Silent 
-            String SilentText = String.Empty;
-            DXP.Utils.GetParamterValue(argParameters, "SILENT", ref SilentText);
+            String silentText = String.Empty;
+            DXP.Utils.GetParamterValue(argParameters, "SILENT", ref silentText);
 
-            if (SilentText == String.Empty) DXP.Utils.ShowInfo("Export done!", "");
+            if (silentText == String.Empty) DXP.Utils.ShowInfo("Export done!", "");
         }
 
         private void DoExportProject(IServerDocumentView argView, ref String argParameters)

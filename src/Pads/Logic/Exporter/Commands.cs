@@ -59,10 +59,10 @@ namespace Pads.Logic.Exporter
                     using (StreamWriter sw = new StreamWriter(fileName))
                     {
                         DXP.GlobalVars.Client.StartServer("SCH");
-                        var SchServer = DXP.GlobalVars.Client.GetServerModuleByName("SCH") as SCH.ISch_ServerInterface;
-                        if (SchServer == null) return false;
+                        var schServer = DXP.GlobalVars.Client.GetServerModuleByName("SCH") as SCH.ISch_ServerInterface;
+                        if (schServer == null) return false;
 
-                        var writer = new LogicWriter(SchServer);
+                        var writer = new LogicWriter(schServer);
                         writer.WriteHeader(Path.ChangeExtension(fileName, "sch"));
 
                         try
@@ -74,7 +74,7 @@ namespace Pads.Logic.Exporter
                                 var doc = project.DM_LogicalDocuments(i);
                                 if (doc.DM_DocumentKind().Equals("SCH"))
                                 {
-                                    var schDoc = SchServer.LoadSchDocumentByPath(doc.DM_FullPath());
+                                    var schDoc = schServer.LoadSchDocumentByPath(doc.DM_FullPath());
                                     if (schDoc != null)
                                     {
                                         DXP.Utils.PercentUpdate();
@@ -88,11 +88,11 @@ namespace Pads.Logic.Exporter
                                             string newSheetName = Path.GetFileName(schDoc.GetState_DocumentName());
 
                                             if ((newSheetName != null) && sheet.SheetSymbols.Any((symb) => { return newSheetName.Equals(symb.Item2); })) {
-                                                var owner_sheet = new Sheet(sheets.Count + 1, schDoc);
-                                                owner_sheet.Owner = sheet;
-                                                sheets.Add(owner_sheet);
+                                                var newSheet = new Sheet(sheets.Count + 1, schDoc);
+                                                newSheet.Owner = sheet;
+                                                sheets.Add(newSheet);
                                                 added = true;
-                                            };
+                                            }
                                         }
                                         if (!added)
                                         {
@@ -118,7 +118,7 @@ namespace Pads.Logic.Exporter
                                     ISch_Document selectedSheet = null;
                                     if (focusedDoc != null && focusedDoc.DM_DocumentKind().Equals("SCH"))
                                     {
-                                        selectedSheet = SchServer.GetSchDocumentByPath(focusedDoc.DM_FullPath()); 
+                                        selectedSheet = schServer.GetSchDocumentByPath(focusedDoc.DM_FullPath()); 
                                     }
 
                                     if (selectedSheet != null)

@@ -134,13 +134,13 @@ namespace Pads.Logic.Exporter
             var pt = new DXP.Point(Location);
             pt.X -= dx;
             pt.Y -= dy;
-            Int32 anchor = 0;
-            Int32 flags = 0;
-            Utils.GetTextParams(Orientation, TTextJustification.eJustify_BottomCenter, ref anchor, ref flags);
+            Int32 rot = 0;
+            Int32 just = 0;
+            Utils.GetTextParams(Orientation, TTextJustification.eJustify_BottomCenter, ref rot, ref just);
 
             sb.AppendLine(string.Format("T{0,-5} {1,-5} {2} {3} {4} {5} {6} {7} {8} {9} {10} {11} {12}",
                                     pt.X.CoordToMil(), pt.Y.CoordToMil(),
-                                    Rotation, Mirror, 60, 10, anchor, flags, 140, 10, anchor, flags, DecalName));
+                                    Rotation, Mirror, 60, 10, rot, just, 140, 10, rot, just, DecalName));
             sb.AppendLine(string.Format("P{0} {1} {2} {3} {4} {5} {6} {7} {8}",
                                      0, 0, 0, 0, 0, 0, 0, 0, 192));
         }

@@ -230,12 +230,12 @@ namespace Pads.Logic.Exporter
             DXP.Point pt2 = new DXP.Point(param.Location);
             pt2.X -= pt.X;
             pt2.Y -= pt.Y;
-            int mirror = 0;
-            int orientation = 0;
-            Utils.GetTextParams(param.Rotation, param.Justification, ref mirror, ref orientation);
+            int rot = 0;
+            int just = 0;
+            Utils.GetTextParams(param.Rotation, param.Justification, ref rot, ref just);
             stringBuilder.AppendLine(string.Format(
                 "{0} {1} {2} {3} {4} {5} {6} \"{7}\"", 
-                Utils.CoordToMil(pt2.X), Utils.CoordToMil(pt2.Y), mirror, orientation, 97, 10, 3, new SchFontInfo(fontManager, param.FontId).GetText()));
+                Utils.CoordToMil(pt2.X), Utils.CoordToMil(pt2.Y), rot, just, 97, 10, 3, new SchFontInfo(fontManager, param.FontId).GetText()));
             stringBuilder.AppendLine(name);
         }
 
@@ -280,17 +280,17 @@ namespace Pads.Logic.Exporter
                                 DXP.Point ptLoc = comp.GetState_Location();
                                 DXP.Point paramLoc;
 
+                                int componentRotation = 0;
                                 int componentMirror = 0;
-                                int componentOrientation = 0;
-                                string regDes = comp.GetState_SchDesignator().GetState_Text().ToPadsName();
+                                string refDes = comp.GetState_SchDesignator().GetState_Text().ToPadsName();
                                 string partType = ((SchComponentPartType)item.Item4).Name;
                                 bool isMirrored = comp.GetState_IsMirrored();
                                 TRotationBy90 orientation = comp.GetState_Orientation();
-                                Utils.GetMirrorParam(orientation, isMirrored, ref componentMirror, ref componentOrientation);
+                                Utils.GetMirrorParam(orientation, isMirrored, ref componentRotation, ref componentMirror);
 
                                 int paramsCount = 2;
                                 List<SchParam> paramList = [];
-                                SchParam regDesParam, partTypeParam;
+                                SchParam refDesParam, partTypeParam;
                                 try
                                 {
                                     if (isMirrored)
@@ -307,7 +307,7 @@ namespace Pads.Logic.Exporter
                                     schDoc.GraphicallyInvalidate();
 
                                     paramLoc = comp.GetState_Location();
-                                    regDesParam = new SchParam(comp.GetState_SchDesignator()) { Name = "REF-DES" };
+                                    refDesParam = new SchParam(comp.GetState_SchDesignator()) { Name = "REF-DES" };
                                     partTypeParam = new SchParam(comp.GetState_SchComment()) { Name = "PART-TYPE" };
                                     ISch_Iterator iterator = comp.SchIterator_Create();
                                     try
@@ -347,19 +347,19 @@ namespace Pads.Logic.Exporter
                                 int part = comp.GetState_CurrentPartID() - 1;
                                 if (((SchComponentDecal)item.Item3).Gates.Count > 1)
                                 {
-                                    regDes += "-" + Convert.ToChar('A' + part);
+                                    refDes += "-" + Convert.ToChar('A' + part);
                                 }
                                 stringBuilder.AppendLine(string.Format(
                                     "{0,-12} {1,-16} {2,-5} {3,-5} {4,3} {5,1} {6,2} {7,2} {8,2} {9,2} {10} {11} {12} {13} {14} {15}",
-                                    regDes, partType, Utils.CoordToMil(ptLoc.X), Utils.CoordToMil(ptLoc.Y),
-                                    componentMirror, componentOrientation, 97, 10, 97, 10, 
+                                    refDes, partType, Utils.CoordToMil(ptLoc.X), Utils.CoordToMil(ptLoc.Y),
+                                    componentRotation, componentMirror, 97, 10, 97, 10, 
                                     paramsCount, paramList.Count, ((SchComponentDecal)item.Item3).Gates[comp.GetState_CurrentPartID() - 1].Pins.Count, 
                                     0, 0, 10));
                                 var strTxt = new SchFontInfo(fontManager, comp.GetState_SchDesignator().GetState_FontId()).GetText();
                                 stringBuilder.AppendLine("\"" + strTxt + "\"");
                                 strTxt = new SchFontInfo(fontManager, comp.GetState_SchComment().GetState_FontId()).GetText();
                                 stringBuilder.AppendLine("\"" + strTxt + "\"");
-                                WriteParam(regDesParam.Name, paramLoc, regDesParam);
+                                WriteParam(refDesParam.Name, paramLoc, refDesParam);
                                 WriteParam(partTypeParam.Name, paramLoc, partTypeParam);
                                 for (int i = 0; i < paramList.Count; i++)
                                 {
@@ -383,19 +383,19 @@ namespace Pads.Logic.Exporter
                                         for (int p = 0; p < decal.Gates[g].Pins.Count; p++)
                                         {
                                             var pin = decal.Gates[g].Pins[p];
-                                            componentOrientation = 0;
+                                            int pinRotation = 0;
                                             switch (pin.Orientation)
                                             {
                                                 case TRotationBy90.eRotate0:
                                                 case TRotationBy90.eRotate180:
-                                                    componentOrientation = 0;
+                                                    pinRotation = 0;
                                                     break;
                                                 case TRotationBy90.eRotate90:
                                                 case TRotationBy90.eRotate270:
-                                                    componentOrientation = 90;
+                                                    pinRotation = 90;
                                                     break;
                                             }
-                                            stringBuilder.AppendLine(string.Format("{0} {1} {2} {3} {4}", p, 60, 10, componentOrientation, 1));
+                                            stringBuilder.AppendLine(string.Format("{0} {1} {2} {3} {4}", p, 60, 10, pinRotation, 1));
                                         }
                                     }
                                 }
@@ -410,7 +410,7 @@ namespace Pads.Logic.Exporter
                                     {
                                         if (pin.GetState_OwnerPartId() == comp.GetState_CurrentPartID() || pin.GetState_OwnerPartId() == 0)
                                         {
-                                            var schPin = new SchPin(regDes, pin, pinCnt);
+                                            var schPin = new SchPin(refDes, pin, pinCnt);
                                             pinCnt++;
                                             AddPinToWires(schPin);
                                             connList.Add(schPin);
@@ -426,16 +426,16 @@ namespace Pads.Logic.Exporter
                                 stringBuilder.AppendLine("");
 
                                 var symb = (ISch_SheetSymbol)element;
-                                DXP.Point p1 = symb.GetState_Location();
+                                DXP.Point symbLoc = symb.GetState_Location();
                                 SchParam refDesP, partTypeP;
-                                int componentM = 0;
-                                int componentO = 0;
-                                string nam = ((SchSheetSymbDecal)item.Item3).Designator.Value.ToUpper();
-                                string val = ((SchSheetSymbDecal)item.Item3).Name().ToUpper();
+                                int symbRotation = 0;
+                                int symbMirror = 0;
+                                string symbRefDes = ((SchSheetSymbDecal)item.Item3).Designator.Value.ToUpper();
+                                string symbPartType = ((SchSheetSymbDecal)item.Item3).Name().ToUpper();
                                 int paramC = 2;
                                 List<SchParam> paramL = [];
-                                refDesP = new SchParam("REF-DES", symb.GetState_DesignItemId().ToPadsName(), p1, 1, symb.BoundingRectangle());         
-                                partTypeP = new SchParam("PART-TYPE", symb.GetState_Text().ToPadsName(), p1, 1, symb.BoundingRectangle());
+                                refDesP = new SchParam("REF-DES", symb.GetState_DesignItemId().ToPadsName(), symbLoc, 1, symb.BoundingRectangle());         
+                                partTypeP = new SchParam("PART-TYPE", symb.GetState_Text().ToPadsName(), symbLoc, 1, symb.BoundingRectangle());
                                 ISch_Iterator symbIterator = symb.SchIterator_Create();
                                 try
                                 {
@@ -456,22 +456,22 @@ namespace Pads.Logic.Exporter
                                 }
                                 stringBuilder.AppendLine(string.Format(
                                     "{0,-12} {1,-16} {2,-5} {3,-5} {4,3} {5,1} {6,2} {7,2} {8,2} {9,2} {10} {11} {12} {13} {14} {15}",
-                                    nam, val, Utils.CoordToMil(p1.X), Utils.CoordToMil(p1.Y),
-                                    componentM, componentO, 97, 10, 97, 10, 
+                                    symbRefDes, symbPartType, Utils.CoordToMil(symbLoc.X), Utils.CoordToMil(symbLoc.Y),
+                                    symbRotation, symbMirror, 97, 10, 97, 10, 
                                     paramC, paramL.Count, ((SchSheetSymbDecal)item.Item3).Pins.Count,
                                     1, 0, 26));
                                 var strText = new SchFontInfo(fontManager, 1).GetText();
                                 stringBuilder.AppendLine("\"" + strText + "\"");
                                 strText = new SchFontInfo(fontManager, 1).GetText();
                                 stringBuilder.AppendLine("\"" + strText + "\"");
-                                WriteParam(refDesP.Name, p1, refDesP);
-                                WriteParam(partTypeP.Name, p1, partTypeP);
+                                WriteParam(refDesP.Name, symbLoc, refDesP);
+                                WriteParam(partTypeP.Name, symbLoc, partTypeP);
                                 for (int i = 0; i < paramL.Count; i++)
                                 {
                                     var param = paramL[i];
                                     if (param.Visible)
                                     {
-                                        WriteParam(param.Name, p1, param);
+                                        WriteParam(param.Name, symbLoc, param);
                                     }
                                 }
                                 for (int i = 0; i < paramL.Count; i++)
@@ -480,10 +480,10 @@ namespace Pads.Logic.Exporter
                                     stringBuilder.AppendLine(string.Format("\"{0}\" {1}", param.Name, param.Value));
                                 }
 
-                                var decal2 = (SchSheetSymbDecal)item.Item3;
-                                for (int p = 0; p < decal2.Pins.Count; p++)
+                                var symbDecal = (SchSheetSymbDecal)item.Item3;
+                                for (int p = 0; p < symbDecal.Pins.Count; p++)
                                 {
-                                    var pin = decal2.Pins[p];
+                                    var pin = symbDecal.Pins[p];
                                     connList.Add(pin);
                                     stringBuilder.AppendLine(string.Format("{0} {1} {2} {3} {4}", p, 0, 0, 0, 0));
                                 }
@@ -558,15 +558,15 @@ namespace Pads.Logic.Exporter
                 for (ISch_Object obj = iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
                 {
                     var busObj = (ISch_Bus)obj;
-                    var Bus = new SchBus(busId, busObj);
-                    connList.Add(Bus);
-                    busList.Add(Bus);
+                    var bus = new SchBus(busId, busObj);
+                    connList.Add(bus);
+                    busList.Add(bus);
                     foreach (var net in netList)
                     {
-                        if (Bus.ConnectedTo(net.Location))
+                        if (bus.ConnectedTo(net.Location))
                         {
-                            Bus.ConnectedNetName = net.Name;
-                            net.ItemName = Bus.Name + ".1";
+                            bus.ConnectedNetName = net.Name;
+                            net.ItemName = bus.Name + ".1";
                             net.ItemLoc = new DXP.Point(busObj.GetState_Vertex(busObj.GetState_VerticesCount()));
                             break;
                         }
@@ -873,18 +873,18 @@ namespace Pads.Logic.Exporter
             {
                 if (wire.EndA is SchBus)
                 {
-                    var Port = new SchPort(portId, wire.Vertices[0], wire.ConnectedNetName, ((SchBus)wire.EndA).Name);
-                    ((SchBus)wire.EndA).Items.Add(Port);
-                    connList.Add(Port);
-                    wire.EndA = Port;
+                    var port = new SchPort(portId, wire.Vertices[0], wire.ConnectedNetName, ((SchBus)wire.EndA).Name);
+                    ((SchBus)wire.EndA).Items.Add(port);
+                    connList.Add(port);
+                    wire.EndA = port;
                     portId++;
                 }
                 if (wire.EndB is SchBus)
                 {
-                    var Port = new SchPort(portId, wire.Vertices[wire.Vertices.Count - 1], wire.ConnectedNetName, ((SchBus)wire.EndB).Name);
-                    ((SchBus)wire.EndB).Items.Add(Port);
-                    connList.Add(Port);
-                    wire.EndB = Port;
+                    var port = new SchPort(portId, wire.Vertices[wire.Vertices.Count - 1], wire.ConnectedNetName, ((SchBus)wire.EndB).Name);
+                    ((SchBus)wire.EndB).Items.Add(port);
+                    connList.Add(port);
+                    wire.EndB = port;
                     portId++;
                 }
             }
@@ -1112,24 +1112,24 @@ namespace Pads.Logic.Exporter
             {
                 if (net.ItemLoc != null)
                 {
-                    int componentMirror = 0;
-                    int componentOrientation = 0;
+                    int mirror = 0;
+                    int rotation = 0;
                     switch (net.Orientation())
                     {
                         case TRotationBy90.eRotate0:
                         case TRotationBy90.eRotate180:
-                            componentOrientation = 0;
+                            rotation = 0;
                             break;
                         case TRotationBy90.eRotate90:
                         case TRotationBy90.eRotate270:
-                            componentOrientation = 90;
+                            rotation = 90;
                             break;
                     }
                     DXP.Point ptLoc = net.Location;
                     stringBuilder.AppendLine(string.Format(
                         "{0} {1} {2} {3} {4} {5} {6} {7} {8} {9} {10}",
                         net.Name, net.ItemName, Utils.CoordToMil(ptLoc.X - net.ItemLoc.X), 
-                        Utils.CoordToMil(ptLoc.Y - net.ItemLoc.Y), componentOrientation, componentMirror, 
+                        Utils.CoordToMil(ptLoc.Y - net.ItemLoc.Y), rotation, mirror, 
                         0, 0, 0, 0, 0));
                 }
             }

@@ -241,17 +241,17 @@ namespace Pads.Logic.Exporter
                 for (int i = 1; i <= SchComp.GetState_PartCountNoPart0(); i++)
                 {
 
-                    SchGate d = new(i, schComp, fontManager);
-                    d.Initialize();
+                    SchGate gate = new(i, schComp, fontManager);
+                    gate.Initialize();
                     if(SchComp.GetState_PartCountNoPart0() > 1)
                     {
-                        d.GateName = $"{decalName}_{i:D2}";
+                        gate.GateName = $"{decalName}_{i:D2}";
                     }
                     else
                     {
-                        d.GateName = $"{decalName}";
+                        gate.GateName = $"{decalName}";
                     }
-                    Gates.Add(d);
+                    Gates.Add(gate);
 
                 }
             }
@@ -291,9 +291,9 @@ namespace Pads.Logic.Exporter
             return (Utils.ToPadsName(schPort.GetState_Text()));
         }
 
-        public SchPortDecal(ISch_Port schComp)
+        public SchPortDecal(ISch_Port port)
         {
-            schPort = schComp;
+            schPort = port;
         }
     }
 
@@ -311,9 +311,9 @@ namespace Pads.Logic.Exporter
             return (Utils.ToPadsName(schPowerPort.GetState_Text()));
         }
 
-        public SchPowerPortDecal(ISch_PowerObject schComp)
+        public SchPowerPortDecal(ISch_PowerObject powerPort)
         {
-            schPowerPort = schComp;
+            schPowerPort = powerPort;
         }
     }
 
