@@ -43,28 +43,6 @@ namespace SCH
         ePort, ePowerObject, eSheetSymbol, eSheetEntry, eRectangle, ePolyline, ePolygon, eArc, eEllipse,
     }
 
-    public static class ISch_ObjectId
-    {
-        public const TObjectId SchComponent = TObjectId.eSchComponent;
-        public const TObjectId Pin = TObjectId.ePin;
-        public const TObjectId Label = TObjectId.eLabel;
-        public const TObjectId Parameter = TObjectId.eParameter;
-        public const TObjectId NetLabel = TObjectId.eNetLabel;
-        public const TObjectId Wire = TObjectId.eWire;
-        public const TObjectId Bus = TObjectId.eBus;
-        public const TObjectId BusEntry = TObjectId.eBusEntry;
-        public const TObjectId Junction = TObjectId.eJunction;
-        public const TObjectId Port = TObjectId.ePort;
-        public const TObjectId PowerObject = TObjectId.ePowerObject;
-        public const TObjectId SheetSymbol = TObjectId.eSheetSymbol;
-        public const TObjectId SheetEntry = TObjectId.eSheetEntry;
-        public const TObjectId Rectangle = TObjectId.eRectangle;
-        public const TObjectId Polyline = TObjectId.ePolyline;
-        public const TObjectId Polygon = TObjectId.ePolygon;
-        public const TObjectId Arc = TObjectId.eArc;
-        public const TObjectId Ellipse = TObjectId.eEllipse;
-    }
-
     public class TObjectSet
     {
         private readonly HashSet<TObjectId> ids;

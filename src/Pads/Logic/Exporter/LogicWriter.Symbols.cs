@@ -48,7 +48,7 @@ namespace Pads.Logic.Exporter
             ISch_Iterator iterator = schDoc.SchIterator_Create();
             try
             {
-                iterator.AddFilter_ObjectSet(new(ISch_ObjectId.Port, ISch_ObjectId.PowerObject, ISch_ObjectId.SchComponent, ISch_ObjectId.SheetSymbol));
+                iterator.AddFilter_ObjectSet(new(TObjectId.ePort, TObjectId.ePowerObject, TObjectId.eSchComponent, TObjectId.eSheetSymbol));
                 iterator.SetState_IterationDepth(TIterationDepth.eIterateFirstLevel);
                 for (ISch_Object obj = iterator.FirstSchObject(); obj != null; obj = iterator.NextSchObject())
                 {

@@ -193,7 +193,7 @@ namespace Pads.Logic.Exporter
             ISch_Iterator iterator = schDoc.SchIterator_Create();
             try
             {
-                var set = new TObjectSet(ISch_ObjectId.Label);
+                var set = new TObjectSet(TObjectId.eLabel);
                 iterator.AddFilter_ObjectSet(set);
 
                 for (ISch_Object obj = iterator.FirstSchObject(); obj != null; obj = iterator.NextSchObject())
@@ -312,7 +312,7 @@ namespace Pads.Logic.Exporter
                                     ISch_Iterator iterator = comp.SchIterator_Create();
                                     try
                                     {
-                                        iterator.AddFilter_ObjectSet(new(ISch_ObjectId.Parameter));
+                                        iterator.AddFilter_ObjectSet(new(TObjectId.eParameter));
                                         iterator.SetState_IterationDepth(TIterationDepth.eIterateFirstLevel);
                                         for (ISch_Parameter parameter = (ISch_Parameter)iterator.FirstSchObject(); parameter != null; parameter = (ISch_Parameter)iterator.NextSchObject())
                                         {
@@ -405,7 +405,7 @@ namespace Pads.Logic.Exporter
                                 try
                                 {
                                     int pinCnt = 1;
-                                    pinIter.AddFilter_ObjectSet(new(ISch_ObjectId.Pin));
+                                    pinIter.AddFilter_ObjectSet(new(TObjectId.ePin));
                                     for (ISch_Pin pin = (ISch_Pin)pinIter.FirstSchObject(); pin != null; pin = (ISch_Pin)pinIter.NextSchObject())
                                     {
                                         if (pin.GetState_OwnerPartId() == comp.GetState_CurrentPartID() || pin.GetState_OwnerPartId() == 0)
@@ -439,7 +439,7 @@ namespace Pads.Logic.Exporter
                                 ISch_Iterator symbIterator = symb.SchIterator_Create();
                                 try
                                 {
-                                    symbIterator.AddFilter_ObjectSet(new(ISch_ObjectId.Parameter));
+                                    symbIterator.AddFilter_ObjectSet(new(TObjectId.eParameter));
                                     for (ISch_Parameter parameter = (ISch_Parameter)symbIterator.FirstSchObject(); parameter != null; parameter = (ISch_Parameter)symbIterator.NextSchObject())
                                     {
                                         var param = new SchParam(parameter);
@@ -537,7 +537,7 @@ namespace Pads.Logic.Exporter
             ISch_Iterator iter = schDoc.SchIterator_Create();
             try
             {
-                TObjectSet set = new (ISch_ObjectId.NetLabel);
+                TObjectSet set = new (TObjectId.eNetLabel);
                 iter.AddFilter_ObjectSet(set);
                 for (ISch_Object obj = iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
                 {
@@ -553,7 +553,7 @@ namespace Pads.Logic.Exporter
             iter = schDoc.SchIterator_Create();
             try
             {
-                TObjectSet set = new (ISch_ObjectId.Bus);
+                TObjectSet set = new (TObjectId.eBus);
                 iter.AddFilter_ObjectSet(set);
                 for (ISch_Object obj = iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
                 {
@@ -582,7 +582,7 @@ namespace Pads.Logic.Exporter
             iter = schDoc.SchIterator_Create();
             try
             {
-                TObjectSet set = new(ISch_ObjectId.Junction);
+                TObjectSet set = new(TObjectId.eJunction);
                 iter.AddFilter_ObjectSet(set);
                 for (ISch_Object obj = iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
                 {
@@ -613,7 +613,7 @@ namespace Pads.Logic.Exporter
             iter = schDoc.SchIterator_Create();
             try
             {
-                TObjectSet set = new(ISch_ObjectId.Wire);
+                TObjectSet set = new(TObjectId.eWire);
                 iter.AddFilter_ObjectSet(set);
                 for (ISch_Object obj = iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
                 {
@@ -640,7 +640,7 @@ namespace Pads.Logic.Exporter
             iter = schDoc.SchIterator_Create();
             try
             {
-                TObjectSet set = new(ISch_ObjectId.BusEntry);
+                TObjectSet set = new(TObjectId.eBusEntry);
                 iter.AddFilter_ObjectSet(set);
                 for (ISch_Object obj = iter.FirstSchObject(); obj != null; obj = iter.NextSchObject())
                 {

@@ -14,7 +14,7 @@ namespace Pads.Logic.Exporter
             ISch_Iterator iterator = SchComp.SchIterator_Create();
             try
             {
-                iterator.AddFilter_ObjectSet(new([.. SchGraphicObject.Kinds, ISch_ObjectId.Pin, ISch_ObjectId.SheetEntry, ISch_ObjectId.Label]));
+                iterator.AddFilter_ObjectSet(new([.. SchGraphicObject.Kinds, TObjectId.ePin, TObjectId.eSheetEntry, TObjectId.eLabel]));
                 iterator.SetState_IterationDepth(TIterationDepth.eIterateFirstLevel);
                 int index = 1;
                 for (ISch_Object obj = iterator.FirstSchObject(); obj != null; obj = iterator.NextSchObject())

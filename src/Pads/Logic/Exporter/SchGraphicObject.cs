@@ -14,7 +14,7 @@ namespace Pads.Logic.Exporter
         /// The drawing kinds that have a piece.
         /// </summary>
         public static readonly TObjectId[] Kinds =
-            [ISch_ObjectId.Polyline, ISch_ObjectId.Polygon, ISch_ObjectId.Rectangle, ISch_ObjectId.Ellipse, ISch_ObjectId.Arc];
+            [TObjectId.ePolyline, TObjectId.ePolygon, TObjectId.eRectangle, TObjectId.eEllipse, TObjectId.eArc];
 
         public static SchGraphicObject Create(ISch_Object obj)
         {
